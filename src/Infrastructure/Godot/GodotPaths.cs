@@ -9,4 +9,5 @@ public class GodotPaths
 	public const string SoftwaresDirectory = "res://Resources/Softwares/";  
 	public const string MysteriesDirectory = "res://Resources/Mysteries/";
 	public const string ImagesDirectory = "res://Resources/Images/";
+	public const string RobotAssistantPath = "res://Resources/RobotAssistant.tres";
 }
