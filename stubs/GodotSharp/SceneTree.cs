@@ -27,8 +27,8 @@ namespace Godot
             Root = new Window
             {
                 Name = "root",
-                Size = new Vector2I(int.Parse(settings.GetValueOrDefault("window/size/viewport_width", "1152")),
-                    int.Parse(settings.GetValueOrDefault("window/size/viewport_height", "648"))),
+                Size = new Vector2I(int.Parse(settings.GetValueOrDefault("display/window/size/viewport_width", "1152")),
+                    int.Parse(settings.GetValueOrDefault("display/window/size/viewport_height", "648"))),
             };
             Root.Enter(this);
             Current = this;
