@@ -35,6 +35,13 @@ public abstract class GameTest
         for (int i = 0; i < count; i++) Tree.Frame(seconds);
     }
 
+    /// <summary>Frames in real time until the condition holds: the game's Task.Delay runs on real time.</summary>
+    protected void WaitUntil(Func<bool> condition, double seconds = 10)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition() && DateTime.UtcNow < end) Terminal.Wait(Tree, 0.05);
+    }
+
     protected DesktopWindow Open(string software)
     {
         var icon = Nodes<DesktopIcon>().Single(i => i.GetNode<RichTextLabel>("Title").Text == software);

@@ -163,16 +163,16 @@ public class JobTests : GameTest
         Terminal.Press(howToPlay);
         Assert.Equal("Quelles sont les règles du jeu ?", Chat().Last());
         Assert.True(howToPlay.Disabled && task.Disabled && view.GetNode<Label>("Thinking").Visible);
-        Terminal.Wait(Tree, 1);
+        WaitUntil(() => !howToPlay.Disabled);
         Assert.StartsWith("Lis les articles et suis les liens bleus.", Chat().Last());
         Assert.False(howToPlay.Disabled || task.Disabled);
 
         Terminal.Press(task);
-        Terminal.Wait(Tree, 4);
+        WaitUntil(() => !task.Disabled);
         Assert.Contains(Chat(), line => line.Contains("un index des pages semble disponible"));
         Assert.Null(Window("Article Browser"));
         Terminal.Press(task);
-        Terminal.Wait(Tree, 2.5);
+        WaitUntil(() => Window("Article Browser") is not null);
         Assert.Equal("Index des pages", View(Window("Article Browser")).GetNode<Label>("Title").Text);
 
         Close(window);

@@ -92,20 +92,22 @@ public class RuleTests : GameTest
             SmallTalkMinIntervalSeconds = 1f,
             SmallTalkMaxIntervalSeconds = 1.2f,
         });
+        var started = DateTime.UtcNow;
         robot.StartSession();
         Terminal.Wait(Tree, 0.8);
         Assert.DoesNotContain(robot.ChatHistory, m => m.Text == "Coucou");
-        Terminal.Wait(Tree, 1.8);
-        Assert.Contains(robot.ChatHistory, m => m.Text == "Coucou");
+        WaitUntil(() => robot.ChatHistory.Any(m => m.Text == "Coucou"));
+        // At most the interval's maximum, then the 0.6 s of thinking, and a frame's lag.
+        Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 1.6, 1.2 + 0.6 + 1.0);
 
         robot.StopSession();
         robot.RequestTask();
-        Terminal.Wait(Tree, 1.6);
+        WaitUntil(() => !robot.IsThinking);
         robot.RequestTask();
-        Terminal.Wait(Tree, 2.1);
+        WaitUntil(() => !robot.IsThinking);
         Services.Articles.NavigateTo("welcome");
         robot.RequestTask();
-        Terminal.Wait(Tree, 2.1);
+        WaitUntil(() => !robot.IsThinking);
         Assert.Equal("Tu peux encore m'aider ?", robot.ChatHistory[^3].Text);
         Assert.Equal("cheat", Services.Articles.CurrentArticle.Id);
     }
