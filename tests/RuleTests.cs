@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Crazy2026.Domain.Enums;
 using Crazy2026.Domain.Mystery;
