@@ -21,7 +21,7 @@ namespace Godot
     {
         public delegate void GuiInputEventHandler(InputEvent @event);
 
-        public enum SizeFlags { ShrinkBegin = 0, Fill = 1, Expand = 2, ExpandFill = 3 }
+        public enum SizeFlags { ExpandFill = 3 }
 
         public enum TextDirection { Auto }
 
@@ -30,7 +30,7 @@ namespace Godot
         public Vector2 Position { get; set; }
         public Vector2 Size { get; set; }
         public Vector2 CustomMinimumSize { get; set; }
-        public SizeFlags SizeFlagsVertical { get; set; } = SizeFlags.Fill;
+        public SizeFlags SizeFlagsVertical { get; set; }
         public Theme Theme { get; set; }
 
         public Vector2 GlobalPosition

@@ -49,7 +49,7 @@ namespace Godot
             node.ReadyBottomUp();
         }
 
-        public void RemoveChild(Node node)
+        internal void RemoveChild(Node node)
         {
             if (!_children.Remove(node)) return;
             node._parent = null;
@@ -180,29 +180,28 @@ namespace Godot
         }
     }
 
+    /// <summary>Runs on Godot's default wait time, one second, from when it is ready if it autostarts.</summary>
     public class Timer : Node
     {
+        private const double WaitTime = 1.0;
+
         [NonSerialized] private double _timeLeft = -1;
 
         public event Action Timeout;
 
-        public double WaitTime { get; set; } = 1.0;
         public bool Autostart { get; set; }
-        public bool OneShot { get; set; }
 
         public override void _Ready()
         {
-            if (Autostart) Start();
+            if (Autostart) _timeLeft = WaitTime;
         }
-
-        public void Start() => _timeLeft = WaitTime;
 
         internal void Advance(double delta)
         {
             if (_timeLeft < 0) return;
             _timeLeft -= delta;
             if (_timeLeft > 0) return;
-            _timeLeft = OneShot ? -1 : WaitTime;
+            _timeLeft = WaitTime;
             Timeout?.Invoke();
         }
     }

@@ -209,20 +209,7 @@ namespace Godot
                 SkipSpace();
                 char c = text[_pos];
                 if (c == '"') return QuotedString();
-                if (c == '[')
-                {
-                    _pos++;
-                    var items = new List<object>();
-                    for (SkipSpace(); text[_pos] != ']'; SkipSpace())
-                    {
-                        items.Add(Value());
-                        SkipSpace();
-                        if (text[_pos] == ',') _pos++;
-                    }
-
-                    _pos++;
-                    return items;
-                }
+                if (c == '[') return Items(']');
 
                 string word = Word();
                 if (word == "true" || word == "false") return word == "true";
@@ -235,17 +222,24 @@ namespace Godot
                     _pos = text.IndexOf(']', _pos) + 1;
                 }
 
-                Expect('(');
-                var args = new List<object>();
-                for (SkipSpace(); text[_pos] != ')'; SkipSpace())
+                SkipSpace();
+                var args = Items(')');
+                return word == "Array" ? args.Single() : new Reference(word, args.FirstOrDefault() as string);
+            }
+
+            /// <summary>Values separated by commas, from the opening character at the cursor to <paramref name="close"/>.</summary>
+            private List<object> Items(char close)
+            {
+                var items = new List<object>();
+                for (_pos++, SkipSpace(); text[_pos] != close; SkipSpace())
                 {
-                    args.Add(Value());
+                    items.Add(Value());
                     SkipSpace();
                     if (text[_pos] == ',') _pos++;
                 }
 
                 _pos++;
-                return word == "Array" ? args.Single() : new Reference(word, args.FirstOrDefault() as string);
+                return items;
             }
 
             private string QuotedString()

@@ -111,7 +111,7 @@ namespace Godot
     {
         public event Action Timeout;
 
-        public double TimeLeft { get; set; }
+        internal double TimeLeft { get; set; }
     }
 
     public class Tweener : RefCounted
@@ -127,9 +127,9 @@ namespace Godot
     /// <summary>Runs its steps in order; a property step sets its final value once its duration has run.</summary>
     public class Tween : RefCounted
     {
-        public enum TransitionType { Linear, Sine }
+        public enum TransitionType { Sine }
 
-        public enum EaseType { In, Out, InOut }
+        public enum EaseType { InOut }
 
         private readonly Node _boundNode;
         private readonly Queue<Tweener> _steps = new();

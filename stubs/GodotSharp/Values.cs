@@ -25,7 +25,7 @@ namespace Godot
     public sealed class SignalAttribute : Attribute;
 
     public enum PropertyHint { None, MultilineText = 18 }
-    public enum HorizontalAlignment { Left, Center, Right, Fill }
+    public enum HorizontalAlignment { Left, Center }
     public enum MouseButton { None, Left }
     public enum Error { Ok }
 
@@ -36,7 +36,6 @@ namespace Godot
         [Flags]
         public enum JustificationFlag : long
         {
-            None = 0,
             Kashida = 1,
             WordBound = 2,
             SkipLastLine = 32,
