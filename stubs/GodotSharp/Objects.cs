@@ -24,9 +24,9 @@ namespace Godot
         public Error EmitSignal(StringName signal, params Variant[] args)
         {
             string name = signal;
-            if (FindField(GetType(), name)?.GetValue(this) is Delegate handler)
+            if ((FindMember(GetType(), name) as FieldInfo)?.GetValue(this) is Delegate handler)
             {
-                var parameters = handler.Method.GetParameters();
+                var parameters = handler.GetType().GetMethod("Invoke").GetParameters();
                 handler.DynamicInvoke(parameters.Select((p, i) => args[i].To(p.ParameterType)).ToArray());
             }
 
@@ -106,17 +106,6 @@ namespace Godot
 
         private static object GetValue(MemberInfo member, object target) =>
             member is FieldInfo field ? field.GetValue(target) : ((PropertyInfo)member).GetValue(target);
-
-        private static FieldInfo FindField(Type type, string name)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                var field = t.GetField(name, Members | BindingFlags.DeclaredOnly);
-                if (field is not null) return field;
-            }
-
-            return null;
-        }
     }
 
     /// <summary>What ToSignal gives: completed, on the main loop, by the next emission of the signal.</summary>

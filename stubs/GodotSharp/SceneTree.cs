@@ -1,5 +1,5 @@
-// Stand-in of GodotSharp's SceneTree and main loop: a frame posts nothing to a renderer; it runs the
-// game's async continuations, raises process_frame, advances timers, tweens and sounds, then frees the
+// Stand-in of GodotSharp's SceneTree and main loop: a frame draws nothing; it runs the game's async
+// continuations, raises process_frame, advances timers, tweens and sounds, then frees the
 // queued nodes.
 using System;
 using System.Collections.Concurrent;
@@ -31,7 +31,6 @@ namespace Godot
                     int.Parse(settings.GetValueOrDefault("display/window/size/viewport_height", "648"))),
             };
             Root.Enter(this);
-            Current = this;
             SynchronizationContext.SetSynchronizationContext(_context);
         }
 
@@ -39,8 +38,6 @@ namespace Godot
         {
             public static readonly StringName ProcessFrame = "process_frame";
         }
-
-        internal static SceneTree Current { get; private set; }
 
         public Window Root { get; }
 
@@ -139,7 +136,7 @@ namespace Godot
         internal Tween(Node boundNode)
         {
             _boundNode = boundNode;
-            (boundNode.GetTree() ?? SceneTree.Current).AddTween(this);
+            boundNode.GetTree().AddTween(this);
         }
 
         public Tween SetTrans(TransitionType trans) => this;
