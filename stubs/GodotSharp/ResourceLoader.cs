@@ -21,8 +21,7 @@ namespace Godot
             {
                 resource = LoadFile(path);
                 if (resource is null) return null;
-                resource.ResourcePath = path;
-                Cache[path] = resource;
+                resource.TakeOverPath(path);
             }
 
             return resource as T;
