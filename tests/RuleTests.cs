@@ -73,7 +73,7 @@ public class RuleTests : GameTest
     }
 
     [Fact]
-    public void ContentLoading_TakesOnlyTresFilesOfTheFolderAndTheLastOfTwoIds()
+    public void ContentLoading_TakesOnlyTresFilesOfTheTypeInTheFolderAndTheLastOfTwoIds()
     {
         var repository = new GenericRepository<string, ArticleResource>();
         repository.LoadFromDirectory("res://../tests/Data/Loading", article => article.Id);

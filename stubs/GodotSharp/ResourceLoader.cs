@@ -24,7 +24,8 @@ namespace Godot
                 resource.TakeOverPath(path);
             }
 
-            return resource as T;
+            // As in Godot, a resource of another type is an invalid cast.
+            return (T)(object)resource;
         }
 
         public static string[] ListDirectory(string path)
@@ -106,6 +107,7 @@ namespace Godot
             public Resource Load()
             {
                 Resource main = null;
+                string mainType = "Resource";
                 foreach (var section in Sections())
                 {
                     string id = section.Attributes.GetValueOrDefault("id") as string;
@@ -118,8 +120,11 @@ namespace Godot
                         case "sub_resource":
                             _sub[id] = Build(section);
                             break;
+                        case "gd_resource":
+                            mainType = (string)section.Attributes["type"];
+                            break;
                         case "resource":
-                            main = Build(section);
+                            main = Build(section, mainType);
                             break;
                     }
                 }
@@ -127,10 +132,10 @@ namespace Godot
                 return main;
             }
 
-            private Resource Build(Headed section)
+            private Resource Build(Headed section, string defaultType = "Resource")
             {
                 var script = section.Properties.Where(p => p.Key == "script").Select(p => Resolve(p.Value)).FirstOrDefault();
-                var type = script as Type ?? ResourceType((string)section.Attributes.GetValueOrDefault("type", "Resource"));
+                var type = script as Type ?? ResourceType((string)section.Attributes.GetValueOrDefault("type", defaultType));
                 var resource = (Resource)Activator.CreateInstance(type);
                 foreach (var (key, value) in section.Properties.Where(p => p.Key != "script"))
                 {

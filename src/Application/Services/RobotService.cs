@@ -165,7 +165,13 @@ public class RobotService
             return;
         }
 
-        if (token.IsCancellationRequested || _isThinking) return;
+        if (token.IsCancellationRequested) return;
+        // A line due while the robot is replying waits for another interval instead.
+        if (_isThinking)
+        {
+            RunSmallTalkLoopAsync(token);
+            return;
+        }
 
         int index = _random.Next(0, _dialogue.SmallTalkLines.Length);
         await SendRobotReplyAsync(_dialogue.SmallTalkLines[index].Text);

@@ -10,7 +10,7 @@ public sealed class CustomResourceLoader
 		// Entries that fail to load as TResource come back null and are dropped, so the list can
 		// be shorter than the number of .tres files.
 		return GetTresFiles(path)
-			.Select(file => ResourceLoader.Load<TResource>(file))
+			.Select(file => ResourceLoader.Load<Resource>(file) as TResource)
 			.Where(res => res is not null)
 			.ToList();
 	}

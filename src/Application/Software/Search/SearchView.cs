@@ -63,7 +63,7 @@ public partial class SearchView : Control, ISoftwareView
 
 		if (!results.Any())
 		{
-			_resultsDisplay.AppendText($"Aucun résultat trouvé pour : \"{query}\"");
+			_resultsDisplay.AppendText($"Aucun résultat trouvé pour : \"{query.Replace("[", "[lb]")}\"");
 			return;
 		}
 
