@@ -50,7 +50,7 @@ public class MysteryService
     {
         if (!HasNextMystery)
         {
-            GD.PrintErr($"[MysteryService] No next mystery to advance to.");
+            GD.PrintErr("[MysteryService] No next mystery to advance to.");
             return false;
         }
 

@@ -95,7 +95,7 @@ public partial class RobotView : Control, ISoftwareView
         var template = isPlayerMessage ? _sendTemplate : _receiveTemplate;
         // The templates are only copied, never shown themselves; each copy must hold a
         // RichTextLabel at "MarginContainer/Label" or GetNode fails.
-        var bubble = (MarginContainer)template.Duplicate();
+        var bubble = template.Duplicate();
         bubble.GetNode<RichTextLabel>("MarginContainer/Label").Text = text;
         _chatLog.AddChild(bubble);
     }
