@@ -10,11 +10,8 @@ public partial class DesktopIconsPopulator : Control
 
     public override void _Ready()
     {
-        var registry = GameServices.Instance.SoftwareRegistry;
-        var allSoftware = registry.GetAll();
-
         // An empty registry adds no icons.
-        foreach (var software in allSoftware)
+        foreach (var software in GameServices.Instance.SoftwareRegistry.GetAll())
         {
             var icon = desktopIconScene.Instantiate<DesktopIcon>();
             // Set up before AddChild, so the icon's _Ready already sees its software entry.
