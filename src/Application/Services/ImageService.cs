@@ -18,7 +18,7 @@ public sealed class ImageService
         var image = GameServices.Instance.ImageRegistry.GetById(imageId);
         if (image is null)
         {
-            GD.PrintErr($"[ImageViewerService] Image with ID '{imageId}' not found.");
+            GD.PrintErr($"[ImageService] Image with ID '{imageId}' not found.");
             ImageNotFound?.Invoke(imageId);
             return false;
         }

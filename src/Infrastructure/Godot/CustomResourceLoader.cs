@@ -27,7 +27,7 @@ public sealed class CustomResourceLoader
 
 		if (files is null || files.Length == 0)
 		{
-			GD.PushWarning($"[ResourceLoader] No resources found or directory empty: {safePath}");
+			GD.PushWarning($"[CustomResourceLoader] No resources found or directory empty: {safePath}");
 			yield break;
 		}
 
