@@ -169,7 +169,7 @@ public class RobotService
         // A line due while the robot is replying waits for another interval instead.
         if (_isThinking)
         {
-            RunSmallTalkLoopAsync(token);
+            await RunSmallTalkLoopAsync(token);
             return;
         }
 
